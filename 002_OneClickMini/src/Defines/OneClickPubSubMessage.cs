@@ -270,6 +270,13 @@ namespace OneClickMini.Defines
 
             HOSP_GLOBAL_HOSPITAL_UPDATE = 7301,
             HOSPITAL_END_ENUM = 8000,
+
+            // 접수/진료실/모듈 설정 변경 (접수 목록 갱신 대상)
+            TOPIC_PATIENT_ACCEPT = 9001,
+            TOPIC_EXAMROOM_WORK_START = 9002,
+            TOPIC_EXAMROOM_WORK_CLOSE = 9003,
+            TOPIC_MODULE_CONFIG_BACKGROUND_IMAGE_CHANGE = 9004,
+            TOPIC_MODULE_CONFIG_ACQUISITION_DELAY_CHANGE = 9005,
         }
     }
 }

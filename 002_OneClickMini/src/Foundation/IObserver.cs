@@ -1,5 +1,3 @@
-using OneClickMini.ViewModel;
-
 namespace OneClickMini.Foundation
 {
     /// <summary>

@@ -356,6 +356,14 @@ namespace OneClickMini.Foundation
         }
 
         /// <summary>
+        /// Hook where derived classes handle each received header/body pair.
+        /// </summary>
+        protected virtual void ReceiveMessage(string header, string body)
+        {
+            // Do Nothing.
+        }
+
+        /// <summary>
         /// Runs on the poller thread, so ReceiveMessage is also called there and not on the
         /// caller's or the UI thread.
         /// </summary>

@@ -1,6 +1,3 @@
-using Consts.WCF.Download;
-using Contract.WCF.Download;
-
 namespace OneClickMini.Infrastructure
 {
 	public delegate void FileTransferCompletedEventHander(FileTransferCompletedEventArgs e);
