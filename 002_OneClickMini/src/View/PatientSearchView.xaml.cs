@@ -97,14 +97,14 @@ namespace OneClickMini.View
         {
             if (null == VM) return;
 
-            VM.MouseLeaveOnViewCommand.Execute(e);
+            VM.MouseEnterOnViewCommand.Execute(e);
         }
 
         private void UserControl_MouseLeave(object sender, MouseEventArgs e)
         {
             if (null == VM) return;
 
-            VM.MouseEnterOnViewCommand.Execute(e);
+            VM.MouseLeaveOnViewCommand.Execute(e);
         }
     }
 }

@@ -11,7 +11,6 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using OneClickMini.ViewModel;
 
 namespace OneClickMini.View
 {
@@ -35,6 +34,7 @@ namespace OneClickMini.View
                     OwnerView = this
                 };
                 this.DataContext = VM;
+                this.VM.PropertyChanged += VM_PropertyChanged;
                 this.InputBindings.Add(new KeyBinding(VM.CloseCommand, Key.Escape, ModifierKeys.None));
 
                 // 日本語入力
@@ -59,6 +59,15 @@ namespace OneClickMini.View
                 return;
             }
             VM.Unload();
+        }
+
+        private void VM_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // 뷰모델의 DialogResult가 true가 되면 창을 닫음
+            if (e.PropertyName == "DialogResult" && VM.DialogResult == true)
+            {
+                this.Close();
+            }
         }
 
         private void Grid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

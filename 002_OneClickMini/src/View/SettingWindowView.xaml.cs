@@ -25,6 +25,7 @@ namespace OneClickMini.View
                 VM.RepositoryPathTextBox = this.RepositoryPathTextBox;
 
                 this.DataContext = VM;
+                VM.PropertyChanged += VM_PropertyChanged;
                 this.InputBindings.Add(new KeyBinding(VM.CloseCommand, Key.Escape, ModifierKeys.None));
             }
         }
@@ -40,6 +41,15 @@ namespace OneClickMini.View
             if (null == VM) { return; }
             VM.Unload();
         }
+        private void VM_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            // 뷰모델의 DialogResult가 true가 되면 창을 닫음
+            if (e.PropertyName == "DialogResult" && VM.DialogResult == true)
+            {
+                this.Close();
+            }
+        }
+
         private void Grid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             DragMove();
