@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Linq;
+using OneClickMini.Infrastructure;
+using OneClickMini.Model;
+using Xunit;
+
+namespace OneClickMini.Tests
+{
+    [Collection("Server")]
+    public class PortraitTests
+    {
+        private readonly ServerFixture _fixture;
+
+        public PortraitTests(ServerFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        private PatientInfoModel PatientWithPortrait()
+        {
+            var patient = _fixture.Engine.OneClickDataManager.GetPatientListBySearchKeyword("0").Single(p => string.IsNullOrEmpty(p.PortraitID) == false);
+            if (File.Exists(patient.PortraitImageFilePath))
+                File.Delete(patient.PortraitImageFilePath);
+            return patient;
+        }
+
+        private static PatientInfoModel Download(PatientInfoModel patient)
+        {
+            var downloader = new OneClickFileDownloader();
+            PatientInfoModel completed = null;
+            downloader.OneClickFileDownloadCompletedEvent += p => completed = p;
+
+            Assert.True(downloader.Init("localhost"));
+            downloader.AddPatient(patient);
+            downloader.StartImageDownloadQueueThread();
+            Assert.True(ServerFixture.WaitUntil(() => downloader.IsStopDownloading));
+            downloader.Term();
+            return completed;
+        }
+
+        [Fact]
+        public void PortraitIsDownloadedByteForByte()
+        {
+            var patient = PatientWithPortrait();
+            byte[] expected = File.ReadAllBytes(Path.Combine(ServerFixture.BaseFolder, "portraits", "1PMS10_" + patient.PortraitID));
+            Assert.True(2 * OnePacket.MaxDataSize < expected.Length && expected.Length % OnePacket.MaxDataSize != 0);
+
+            Assert.Same(patient, Download(patient));
+            Assert.Equal(expected, File.ReadAllBytes(patient.PortraitImageFilePath));
+            Assert.True(patient.IsSucceededTransfer);
+            Assert.Equal(100, patient.TransferPercentage);
+        }
+
+        [Fact]
+        public void MissingPortraitLeavesNoFile()
+        {
+            var patient = PatientWithPortrait();
+            patient.PortraitID = "NO_SUCH_PORTRAIT";
+            patient.PortraitImageFilePath += "_missing";
+
+            Assert.Null(Download(patient));
+            Assert.False(File.Exists(patient.PortraitImageFilePath));
+            Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(patient.PortraitImageFilePath), "*.download"));
+            Assert.False(patient.IsSucceededTransfer);
+        }
+
+        [Fact]
+        public void CacheTrimDeletesOldestPastLimit()
+        {
+            string folder = Path.Combine(_fixture.AppDataFolder, "cache_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            for (int i = 0; i < 4; i++)
+            {
+                string path = Path.Combine(folder, "file" + i);
+                File.WriteAllBytes(path, new byte[100]);
+                File.SetLastWriteTime(path, DateTime.Now.AddMinutes(i - 10));
+            }
+
+            Assert.True(_fixture.Engine.ManageImageCacheFileFolderAsFileSize(folder, 400));
+            Assert.Equal(4, Directory.GetFiles(folder).Length);
+
+            Assert.False(_fixture.Engine.ManageImageCacheFileFolderAsFileSize(folder, 250));
+            Assert.Equal(new[] { "file2", "file3" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n));
+        }
+    }
+}
