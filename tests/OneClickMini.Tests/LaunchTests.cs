@@ -11,13 +11,45 @@ namespace OneClickMini.Tests
     public class LaunchTests
     {
         private const string ONE2_KEY = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{AA002210-4AD1-43DB-8A2E-6FD918B3BF02}_is1";
-        private const string XRAY_KEY = @"SOFTWARE\Classes\CLSID\{931861D2-D8E1-11E8-B568-0800200C9A66}";
+        private const string XRAY_KEY = @"SOFTWARE\Classes\CLSID\{931861D2-D8E1-11E8-B568-0800200C9A66}\InprocServer32";
 
         private readonly ServerFixture _fixture;
 
         public LaunchTests(ServerFixture fixture)
         {
             _fixture = fixture;
+        }
+
+        /// <summary>
+        /// HKLM에 값을 쓰고 action을 실행한 뒤, 새로 만든 키를 모두 지움
+        /// </summary>
+        private static void WithRegistryValue(string keyPath, string name, string value, Action action)
+        {
+            string createdKeyPath = null;
+            string[] parts = keyPath.Split('\\');
+            for (int i = 1; i <= parts.Length && createdKeyPath == null; i++)
+            {
+                string path = string.Join("\\", parts, 0, i);
+                using (RegistryKey existing = Registry.LocalMachine.OpenSubKey(path))
+                {
+                    if (existing == null)
+                        createdKeyPath = path;
+                }
+            }
+            Assert.NotNull(createdKeyPath);
+
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(keyPath))
+            {
+                key.SetValue(name, value);
+            }
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(createdKeyPath);
+            }
         }
 
         [Fact]
@@ -27,18 +59,8 @@ namespace OneClickMini.Tests
             var launchManager = _fixture.Engine.LaunchManager;
             Assert.False(launchManager.LaunchOne2(patient));
 
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(ONE2_KEY))
-            {
-                key.SetValue("InstallLocation", ServerFixture.BaseFolder.TrimEnd('/', '\\'));
-            }
-            try
-            {
-                Assert.True(launchManager.LaunchOne2(patient));
-            }
-            finally
-            {
-                Registry.LocalMachine.DeleteSubKeyTree(ONE2_KEY);
-            }
+            WithRegistryValue(ONE2_KEY, "InstallLocation", ServerFixture.BaseFolder.TrimEnd('/', '\\'),
+                () => Assert.True(launchManager.LaunchOne2(patient)));
 
             XElement root = XDocument.Load(Path.Combine(_fixture.ProgramFolder, "PatientInfoSetting.xml")).Root;
             Assert.Equal("00777", root.Element("PatientID").Value);
@@ -55,18 +77,8 @@ namespace OneClickMini.Tests
             var launchManager = _fixture.Engine.LaunchManager;
             Assert.False(launchManager.IsAvailableXRayCOM());
 
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(XRAY_KEY + @"\InprocServer32"))
-            {
-                key.SetValue(string.Empty, @"C:\Program Files\XRay\XRayExecutive.dll");
-            }
-            try
-            {
-                Assert.True(launchManager.IsAvailableXRayCOM());
-            }
-            finally
-            {
-                Registry.LocalMachine.DeleteSubKeyTree(XRAY_KEY);
-            }
+            WithRegistryValue(XRAY_KEY, string.Empty, @"C:\Program Files\XRay\XRayExecutive.dll",
+                () => Assert.True(launchManager.IsAvailableXRayCOM()));
         }
     }
 }
