@@ -38,6 +38,8 @@ namespace OneClickMini.Tests
             Assert.True(ServerFixture.WaitUntil(() => connected == true));
             Assert.True(engine.OnePubSubProvider.IsInit);
             Assert.True(engine.OneClickDataManager.IsConnectable2OneClickServer("127.0.0.1"));
+            engine.RefreshOnePubSUbProvider();
+            Assert.True(engine.OnePubSubProvider.IsInit);
 
             engine.SettingInfo.IsUsedOtherViewer = true;
             engine.SettingInfo.InterlockingProgramInfoList = null;
