@@ -648,7 +648,10 @@ namespace OneClickMini.View
             if (false == isConnected)
             {
                 // 연결이 끊기면 환자 검색을 초기화 시켜줍니다.
-                ResetPatientSelection();
+                System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                {
+                    ResetPatientSelection();
+                }));
             }
         }
         #endregion
