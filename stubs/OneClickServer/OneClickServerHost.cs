@@ -37,6 +37,7 @@ namespace OneClickServer
         private readonly string _portraitFolder;
 
         // REST
+        private const string ECHO_ROUTE = "GET /REST/echo/";
         private HttpListener _httpListener;
         private Thread _restThread;
 
@@ -185,10 +186,10 @@ namespace OneClickServer
             AcceptInfoModel savedAccept = null;
             lock (_dataLock)
             {
-                switch (route)
+                switch (route.StartsWith(ECHO_ROUTE) ? ECHO_ROUTE : route)
                 {
-                    case "GET /REST/echo/HELLO":
-                        result = "HELLO";
+                    case ECHO_ROUTE:
+                        result = Uri.UnescapeDataString(route.Substring(ECHO_ROUTE.Length));
                         break;
                     case "GET /REST/patient":
                         result = _data.Patients.FirstOrDefault(p => p.ID == query["pnt_uid"]);
