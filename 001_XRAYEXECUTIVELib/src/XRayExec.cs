@@ -28,7 +28,7 @@ namespace XRAYEXECUTIVELib
         /// <summary>
         /// Init에서 준비한 연결점의 모든 싱크 연결을 해제하고 COM 참조를 돌려줌
         /// </summary>
-        private void Finalize()
+        private void ReleaseConnectionPoint()
         {
             System.Threading.Monitor.Enter(this);
             try

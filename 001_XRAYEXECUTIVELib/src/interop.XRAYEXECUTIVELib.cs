@@ -40,7 +40,7 @@ namespace XRAYEXECUTIVELib
         
         public void Dispose()
         {
-            Finalize();
+            ReleaseConnectionPoint();
             System.GC.SuppressFinalize(this);
         }
     }
