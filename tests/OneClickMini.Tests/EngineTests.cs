@@ -27,6 +27,29 @@ namespace OneClickMini.Tests
             get { return _fixture.Engine.OneClickDataManager; }
         }
 
+        /// <summary>
+        /// 발행 소켓과 기본(Pull) 수신 소켓으로 서버에 연결하는 제공자
+        /// </summary>
+        private class PublishPullProvider : PubSubProvider
+        {
+            public string Received;
+
+            public PublishPullProvider()
+            {
+                SendType = SEND_TYPE.Publisher;
+            }
+
+            public bool Publish(string header, string body)
+            {
+                return SendMessage(header, body);
+            }
+
+            protected override void ReceiveMessage(string header, string body)
+            {
+                Received = header + "|" + body;
+            }
+        }
+
         [Fact]
         public void StartConnectsAndExitSavesSettings()
         {
@@ -147,6 +170,32 @@ namespace OneClickMini.Tests
             }
 
             Assert.Equal(OneClickMiniEnums.ACCEPT_STATUS.Paid, DataManager.GetAccetpInfoList().Single(a => a.ID == accept.ID).Status);
+        }
+
+        [Fact]
+        public void PublisherAndPullSocketsConnectToServerPorts()
+        {
+            using (var serverSubscriber = new SubscriberSocket("@tcp://127.0.0.1:18191"))
+            using (var serverPusher = new PushSocket("@tcp://127.0.0.1:18192"))
+            using (var provider = new PublishPullProvider())
+            {
+                Assert.False(provider.Init("127.0.0.1", 65536, 18192));
+                Assert.Contains("전송 Port 번호가 유효하지 않습니다", Logger._GetLastMsg());
+
+                serverSubscriber.Subscribe("Topic");
+                Assert.True(provider.Init("127.0.0.1", 18191, 18192));
+
+                var pushed = new NetMQMessage();
+                pushed.Append("Topic");
+                pushed.Append("Pushed");
+                Assert.True(serverPusher.TrySendMultipartMessage(TimeSpan.FromSeconds(5), pushed));
+                Assert.True(ServerFixture.WaitUntil(() => provider.Received == "Topic|Pushed"));
+
+                NetMQMessage message = null;
+                Assert.True(ServerFixture.WaitUntil(() => provider.Publish("Topic", "Published")
+                    && serverSubscriber.TryReceiveMultipartMessage(TimeSpan.FromMilliseconds(100), ref message)));
+                Assert.Equal("Published", message.Last.ConvertToString(Encoding.UTF8));
+            }
         }
 
         [Fact]

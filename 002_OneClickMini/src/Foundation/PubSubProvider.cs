@@ -166,13 +166,13 @@ namespace OneClickMini.Foundation
                     throw new ArgumentException("PUB/SUB 대상 서버 주소가 유효하지 않습니다.");
 
                 // 메시지 전송 Port 설정
-                if (sendPort < 0 || sendPort > 65536)
+                if (sendPort < 0 || sendPort > 65535)
                     throw new ArgumentOutOfRangeException("전송 Port 번호가 유효하지 않습니다.");
                 else
                     SendPort = sendPort;
 
                 // 메시지 수신 Port 설정
-                if (receivePort < 0 || receivePort > 65536)
+                if (receivePort < 0 || receivePort > 65535)
                     throw new ArgumentOutOfRangeException("수신 Port 번호가 유효하지 않습니다.");
                 else
                     ReceivePort = receivePort;
@@ -185,7 +185,7 @@ namespace OneClickMini.Foundation
                         break;
 
                     case SEND_TYPE.Publisher:
-                        _sendSocket = new PublisherSocket(string.Format("tcp://{0}:{1}", remoteSocketEP.ToString(), sendPort));
+                        _sendSocket = new PublisherSocket(string.Format(">tcp://{0}:{1}", remoteSocketEP.ToString(), sendPort));
                         break;
                 }
                 // Also catches a SendType outside the two enum members, which matches no case and
@@ -197,7 +197,7 @@ namespace OneClickMini.Foundation
                 switch (ReceiveType)
                 {
                     case RECEIVE_TYPE.Pull:
-                        _receiveSocket = new PullSocket(string.Format("tcp://{0}:{1}", remoteSocketEP.ToString(), receivePort));
+                        _receiveSocket = new PullSocket(string.Format(">tcp://{0}:{1}", remoteSocketEP.ToString(), receivePort));
                         break;
 
                     case RECEIVE_TYPE.Subscriber:
@@ -228,6 +228,10 @@ namespace OneClickMini.Foundation
             catch (System.Exception ex)
             {
                 Logger._OutputErrorMsg("메시지 PUB/SUB 제공자를 초기화하는 도중 예외가 발생하였습니다.\n- 오류 : {0}", ex.Message);
+
+                // Sockets made before the failure are released here, since IsInit stays false
+                // and the next Init would not run Term for them.
+                Term();
             }
 
             return IsInit;
