@@ -50,6 +50,28 @@ namespace OneClickMini.Tests
             Assert.Equal(expected, File.ReadAllBytes(patient.PortraitImageFilePath));
             Assert.True(patient.IsSucceededTransfer);
             Assert.Equal(100, patient.TransferPercentage);
+
+            byte[] header = new OnePacket(0x0102, 0x0304).Header;
+            Assert.Equal(0x0102, OnePacket.ToOpCode(header));
+            Assert.Equal(0x0304, OnePacket.ToInfo(header));
+        }
+
+        [Fact]
+        public void PatientAddedWhileWorkerWaitsIsDownloaded()
+        {
+            var patient = PatientWithPortrait();
+            var downloader = new OneClickFileDownloader();
+            PatientInfoModel completed = null;
+            downloader.OneClickFileDownloadCompletedEvent += p => completed = p;
+
+            Assert.True(downloader.Init("localhost"));
+            downloader.StartImageDownloadQueueThread();
+            System.Threading.Thread.Sleep(200);
+            downloader.AddPatient(patient);
+
+            Assert.True(ServerFixture.WaitUntil(() => completed != null));
+            downloader.Term();
+            Assert.True(File.Exists(patient.PortraitImageFilePath));
         }
 
         [Fact]

@@ -55,7 +55,7 @@ namespace OneClickMini.Infrastructure
         {
             if(this._downloadingQueue != null)
             {
-                this._downloadingQueue.Clear();
+                lock (this._downloadingQueue) this._downloadingQueue.Clear();
             }
 
             this.StopImageDownloadQueueThread();
@@ -78,7 +78,7 @@ namespace OneClickMini.Infrastructure
                 return;
             }
 
-            this._downloadingQueue.Enqueue(patientInfo);
+            lock (this._downloadingQueue) this._downloadingQueue.Enqueue(patientInfo);
         }
 
 
@@ -125,7 +125,9 @@ namespace OneClickMini.Infrastructure
                     {
                         if(_downloadIdleCount < 100)
                         {
+                            // 대기열이 비어 있으면 잠시 기다림 (약 1초 동안 새 요청이 없으면 종료)
                             _downloadIdleCount++;
+                            Thread.Sleep(10);
                         }
                         else
                         {
@@ -138,6 +140,10 @@ namespace OneClickMini.Infrastructure
             catch(Exception e)
             {
                 Logger._OutputErrorMsg(e.Message);
+
+                // 스레드가 끝났으므로 다음 요청 때 다시 시작할 수 있게 함
+                _isDownloading = false;
+                this.IsStopDownloading = true;
             }
         }
 
@@ -159,7 +165,8 @@ namespace OneClickMini.Infrastructure
             _isDownloading = true;
 
                 // STEP 01, 환자사진 다운로드 요청
-                PatientInfoModel patientInfo = this._downloadingQueue.Dequeue();
+                PatientInfoModel patientInfo;
+                lock (this._downloadingQueue) patientInfo = this._downloadingQueue.Count > 0 ? this._downloadingQueue.Dequeue() : null;
                 if(patientInfo == null)
                 {
                     _isDownloading = false;
@@ -170,6 +177,8 @@ namespace OneClickMini.Infrastructure
                 {
                     if(oneFileServerProvider.Initialize(this.ServerIP, ONE_VISIOIN_FILE_SERVER_PORT) == false)
                     {
+                        Logger._OutputErrorMsg("환자 {0}({1})에 대한 환자사진을 다운로드하지 못하였습니다.", 
+                            patientInfo.Name, patientInfo.ID);
                     }
                     else
                     {

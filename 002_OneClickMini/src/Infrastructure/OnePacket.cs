@@ -222,7 +222,7 @@ namespace OneClickMini.Infrastructure
         /// </summary>
         public static int ToOpCode(byte[] header)
         {
-            return BitConverter.ToInt32(header, 0);
+            return (header[0] << 8) | header[1];
         }
 
         /// <summary>
@@ -230,7 +230,7 @@ namespace OneClickMini.Infrastructure
         /// </summary>
         public static int ToInfo(byte[] header)
         {
-            return BitConverter.ToInt32(header, 4);
+            return (header[2] << 8) | header[3];
         }
 
         /// <summary>

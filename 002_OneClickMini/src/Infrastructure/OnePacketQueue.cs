@@ -37,7 +37,8 @@ namespace OneClickMini.Infrastructure
                     }
 
                     // 대기열에서 패킷을 가져옴
-                    OnePacket packet = _packetQueue.Dequeue();
+                    OnePacket packet;
+                    lock (_packetQueue) packet = _packetQueue.Dequeue();
                     if (packet != null && this.ProcessPacketEventHander != null)
                     {
                         this.ProcessPacketEventHander(packet);
@@ -57,7 +58,7 @@ namespace OneClickMini.Infrastructure
         /// <param name="packet"></param>
         public void Enqeue(OnePacket packet)
         {
-            _packetQueue.Enqueue(packet);
+            lock (_packetQueue) _packetQueue.Enqueue(packet);
             _queueResetEvent.Set();
         }
 
