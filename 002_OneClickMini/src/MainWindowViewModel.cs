@@ -453,8 +453,16 @@ namespace OneClickMini
             // reconnecting leaves the selection as it is.
             if (IsConnectedToServer && !isConnected)
             {
-                // 기존에 연결되어 있었지만, 연결이 해제된 상황이면
-                CurPatientInfo = null;
+                // 기존에 연결되어 있었지만, 연결이 해제된 상황이면 UI 스레드에서 선택 환자를 비움
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                {
+                    CurPatientInfo = null;
+                    OnPropertyChanged(nameof(CurPatientInfo));
+                    RefreshPatientInfoString();
+
+                    IsEnabledLaunch = false;
+                    OnPropertyChanged(nameof(IsEnabledLaunch));
+                }));
             }
 
             IsConnectedToServer = isConnected;
@@ -634,8 +642,13 @@ namespace OneClickMini
             Logger._OutputMsg(Logger.LOG_LEVEL.DebugLevel, " > 환자명 (차트번호): {0}", PatientInfoFirstString);
             Logger._OutputMsg(Logger.LOG_LEVEL.DebugLevel, " > 생년월일 (나이) : {0}", PatientInfoSecondString);
             Logger._OutputMsg(Logger.LOG_LEVEL.DebugLevel, " > 성별 : {0}", CurPatientInfo.Sex);
-            // The chosen entry is passed as it is, together with a clone of the patient.
-            _engine.LaunchManager.LaunchOtherViewer(CurPatientInfo.Clone() as PatientInfoModel, interlockingInfo);
+            // The chosen entry is passed as it is, together with a clone of the patient. A false
+            // result is logged and shown to the user.
+            if (!_engine.LaunchManager.LaunchOtherViewer(CurPatientInfo.Clone() as PatientInfoModel, interlockingInfo))
+            {
+                Logger._OutputErrorMsg("[{0}] 프로그램을 실행할 수 없습니다.", interlockingInfo.DisplayName);
+                OneClickMiniMessageBox.ShowOK(string.Format("[{0}] 프로그램을 실행할 수 없습니다.", interlockingInfo.DisplayName), "외부 XRAY 실행", "확인", MessageBoxImage.Hand);
+            }
         }
 
         private void ShowSimplePatientRegistrationWindow(object para = null)

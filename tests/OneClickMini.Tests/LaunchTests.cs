@@ -77,8 +77,14 @@ namespace OneClickMini.Tests
             var launchManager = _fixture.Engine.LaunchManager;
             Assert.False(launchManager.IsAvailableXRayCOM());
 
-            WithRegistryValue(XRAY_KEY, string.Empty, @"C:\Program Files\XRay\XRayExecutive.dll",
-                () => Assert.True(launchManager.IsAvailableXRayCOM()));
+            var patient = new PatientInfoModel { ID = "00777", Name = "홍길동", Gender = "M" };
+            var program = new InterlockingProgramInfoModel { ID = 1, Name = "<Viewer>" };
+            WithRegistryValue(XRAY_KEY, string.Empty, @"C:\Program Files\XRay\XRayExecutive.dll", () =>
+            {
+                Assert.True(launchManager.IsAvailableXRayCOM());
+                // 이 PC에는 COM 서버가 없으므로 실행 실패가 호출자에게 돌아와야 함
+                Assert.False(launchManager.LaunchOtherViewer(patient, program));
+            });
         }
     }
 }

@@ -94,6 +94,7 @@ namespace OneClickMini.Infrastructure
                     StartInfo = new ProcessStartInfo(_engine.SettingInfo.One2ExeFilePath, args),
                 };
                 process.Start();
+                process.Dispose();
 
                 isSuccess = true;
             }
@@ -165,14 +166,17 @@ namespace OneClickMini.Infrastructure
                     this._engine.SettingInfo.One2ExeFilePath = installLocation.ToString() + @"\oov.exe";
                 }
 
+                registryKey.Dispose();
                 return true;
             }
 
             return false;
         }        
 
-        public void LaunchOtherViewer(PatientInfoModel patientInfo, InterlockingProgramInfoModel interlockingProgramInfoModel)
+        public bool LaunchOtherViewer(PatientInfoModel patientInfo, InterlockingProgramInfoModel interlockingProgramInfoModel)
         {
+            bool isSuccess = false;
+
             try
             {
                 if(patientInfo == null)
@@ -255,11 +259,15 @@ namespace OneClickMini.Infrastructure
                 // JSON 데이터를 전달하여 연동 프로그램을 실행합니다.
                 XRayExec xrayExec = new XRayExec();
                 xrayExec.ExecuteForOneClick(programJsonData, patientJsonData);
+
+                isSuccess = true;
             }
             catch(Exception ex)
             {
                 Logger._OutputErrorMsg("외부 프로그램을 실행하는 도중 오류가 발생하였습니다.\n- 오류 : {0}", ex.Message);
             }
+
+            return isSuccess;
         }
 
         public bool IsAvailableXRayCOM(bool isRegistedIfNot = true)
