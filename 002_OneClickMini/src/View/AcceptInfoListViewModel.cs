@@ -557,11 +557,13 @@ namespace OneClickMini.View
                 return;
 
             // 임시로 상태를 변경해자.
+            var prevStatus = SelectedAcceptInfo.Status;
             SelectedAcceptInfo.Status = changeStatus;
 
-            // 원클릭 서버에 상태를 저장한다.
+            // 원클릭 서버에 상태를 저장한다. 저장하지 못하면 이전 상태로 되돌린다.
             if (_engine.OneClickDataManager.SaveAcceptInfo(SelectedAcceptInfo) != true)
             {
+                SelectedAcceptInfo.Status = prevStatus;
                 Logger._OutputErrorMsg("환자 {0}에 대한 접수 상태를 변경할 수 없습니다.", SelectedAcceptInfo.PatientName);
                 return;
             }

@@ -261,8 +261,9 @@ namespace OneClickMini.View
                                 Key key = (Key)msg.MainValue;
                                 ProcessSearchKeypad(key);
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                Logger._OutputErrorMsg("키패드 입력을 처리하는 도중 예외가 발생하였습니다.\n- 오류 : {0}", ex.Message);
                             }
                         }));
                     }
@@ -531,18 +532,19 @@ namespace OneClickMini.View
 
         void SearchDelayTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            StopSearchDelayTimer();
-
             // 검색 쿼리를 수행 합니다.
             if (!Application.Current.Dispatcher.CheckAccess())
             {
+                // 타이머는 UI 스레드에서만 멈추거나 바꿉니다.
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                 {
-                    SearchPatientByKeyword();
+                    SearchDelayTimer_Elapsed(sender, e);
                 }));
             }
-            else
+            else if (sender == _searchDelayTimer)
             {
+                // 이미 멈췄거나 새로 시작한 타이머의 이벤트는 건너뜁니다.
+                StopSearchDelayTimer();
                 SearchPatientByKeyword();
             }
         }

@@ -275,6 +275,8 @@ namespace OneClickMini.View
 
             this.RefreshSubOtherViewerComboList();
             this.RefreshInterlockProgramSettingComboList();
+            // 새로 읽은 설정 목록으로 이미 등록한 프로그램을 다시 걸러냄
+            this.RefreshSubOtherViewerComboList();
         }
 
         private void RefreshSubOtherViewerComboList()
