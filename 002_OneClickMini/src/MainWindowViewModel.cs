@@ -453,16 +453,8 @@ namespace OneClickMini
             // reconnecting leaves the selection as it is.
             if (IsConnectedToServer && !isConnected)
             {
-                // 기존에 연결되어 있었지만, 연결이 해제된 상황이면 UI 스레드에서 선택 환자를 비움
-                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
-                {
-                    CurPatientInfo = null;
-                    OnPropertyChanged(nameof(CurPatientInfo));
-                    RefreshPatientInfoString();
-
-                    IsEnabledLaunch = false;
-                    OnPropertyChanged(nameof(IsEnabledLaunch));
-                }));
+                // 기존에 연결되어 있었지만, 연결이 해제된 상황이면 환자 검색 초기화와 같이 UI 스레드에서 선택 환자를 비움
+                Update(this, new NotifyMsg(Defines.OneClickMiniMessage.NOTIFY_MESSAGE.ClearPatientSearch, null, null));
             }
 
             IsConnectedToServer = isConnected;
