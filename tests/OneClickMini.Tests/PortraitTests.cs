@@ -25,15 +25,24 @@ namespace OneClickMini.Tests
             return patient;
         }
 
-        private static PatientInfoModel Download(PatientInfoModel patient)
+        /// <summary>
+        /// startFirst이면 다운로드 스레드를 먼저 시작하고, 대기열이 빈 동안 환자를 추가함
+        /// </summary>
+        private static PatientInfoModel Download(PatientInfoModel patient, bool startFirst = false)
         {
             var downloader = new OneClickFileDownloader();
             PatientInfoModel completed = null;
             downloader.OneClickFileDownloadCompletedEvent += p => completed = p;
 
             Assert.True(downloader.Init("localhost"));
+            if (startFirst)
+            {
+                downloader.StartImageDownloadQueueThread();
+                System.Threading.Thread.Sleep(200);
+            }
             downloader.AddPatient(patient);
-            downloader.StartImageDownloadQueueThread();
+            if (!startFirst)
+                downloader.StartImageDownloadQueueThread();
             Assert.True(ServerFixture.WaitUntil(() => downloader.IsStopDownloading));
             downloader.Term();
             return completed;
@@ -60,17 +69,8 @@ namespace OneClickMini.Tests
         public void PatientAddedWhileWorkerWaitsIsDownloaded()
         {
             var patient = PatientWithPortrait();
-            var downloader = new OneClickFileDownloader();
-            PatientInfoModel completed = null;
-            downloader.OneClickFileDownloadCompletedEvent += p => completed = p;
 
-            Assert.True(downloader.Init("localhost"));
-            downloader.StartImageDownloadQueueThread();
-            System.Threading.Thread.Sleep(200);
-            downloader.AddPatient(patient);
-
-            Assert.True(ServerFixture.WaitUntil(() => completed != null));
-            downloader.Term();
+            Assert.Same(patient, Download(patient, true));
             Assert.True(File.Exists(patient.PortraitImageFilePath));
         }
 
