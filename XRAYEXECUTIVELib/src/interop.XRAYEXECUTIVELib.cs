@@ -29,7 +29,7 @@ namespace XRAYEXECUTIVELib
             System.Runtime.InteropServices.ComTypes.IConnectionPoint pCP = null;
             System.Guid g = new System.Guid(new byte[] { 209, 97, 24, 147, 225, 216, 232, 17, 181, 104, 8, 0, 32, 12, 154, 102 });
             this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
-            this.m_ConnectionPoint = ((System.Runtime.InteropServices.ComTypes.IConnectionPoint)(pCP));
+            this.m_ConnectionPoint = pCP;
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
         

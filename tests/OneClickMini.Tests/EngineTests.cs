@@ -149,7 +149,7 @@ namespace OneClickMini.Tests
         [Fact]
         public void AcceptStatusChangeIsKeptAndPublished()
         {
-            var acceptList = DataManager.GetAccetpInfoList();
+            var acceptList = DataManager.GetAcceptInfoList();
             Assert.NotNull(acceptList);
             var accept = acceptList.First(a => a.Status != OneClickMiniEnums.ACCEPT_STATUS.Paid);
 
@@ -169,7 +169,7 @@ namespace OneClickMini.Tests
                 Assert.Equal(accept.ID, received.DataUID);
             }
 
-            Assert.Equal(OneClickMiniEnums.ACCEPT_STATUS.Paid, DataManager.GetAccetpInfoList().Single(a => a.ID == accept.ID).Status);
+            Assert.Equal(OneClickMiniEnums.ACCEPT_STATUS.Paid, DataManager.GetAcceptInfoList().Single(a => a.ID == accept.ID).Status);
         }
 
         [Fact]

@@ -152,7 +152,7 @@ namespace OneClickMini.Foundation
                 string localIpAddress, localHostName;
                 // Both local values must be non-empty, so a machine with no IPv4 address fails
                 // here.
-                if (!RetreiveLocalIPAddress(out localIpAddress, out localHostName) || string.IsNullOrEmpty(localIpAddress) || string.IsNullOrEmpty(localHostName))
+                if (!RetrieveLocalIPAddress(out localIpAddress, out localHostName) || string.IsNullOrEmpty(localIpAddress) || string.IsNullOrEmpty(localHostName))
                     throw new System.ApplicationException("현재 PC의 IP 정보를 조회할 수 없습니다.");
                 else
                 {
@@ -161,18 +161,18 @@ namespace OneClickMini.Foundation
                 }
 
                 // 메시지를 보낼 원격지 정보 설정
-                IPAddress remoteSocketEP = null;
-                if (!GetResolvedConnecionIPAddress(hostNameOrIPAddress, out remoteSocketEP))
+                IPAddress serverIPAddress = null;
+                if (!GetResolvedConnectionIPAddress(hostNameOrIPAddress, out serverIPAddress))
                     throw new ArgumentException("PUB/SUB 대상 서버 주소가 유효하지 않습니다.");
 
                 // 메시지 전송 Port 설정
-                if (sendPort < 0 || sendPort > 65535)
+                if (sendPort < IPEndPoint.MinPort || sendPort > IPEndPoint.MaxPort)
                     throw new ArgumentOutOfRangeException("전송 Port 번호가 유효하지 않습니다.");
                 else
                     SendPort = sendPort;
 
                 // 메시지 수신 Port 설정
-                if (receivePort < 0 || receivePort > 65535)
+                if (receivePort < IPEndPoint.MinPort || receivePort > IPEndPoint.MaxPort)
                     throw new ArgumentOutOfRangeException("수신 Port 번호가 유효하지 않습니다.");
                 else
                     ReceivePort = receivePort;
@@ -181,11 +181,11 @@ namespace OneClickMini.Foundation
                 switch (SendType)
                 {
                     case SEND_TYPE.Push:
-                        _sendSocket = new PushSocket(string.Format("tcp://{0}:{1}", remoteSocketEP.ToString(), sendPort));
+                        _sendSocket = new PushSocket(string.Format("tcp://{0}:{1}", serverIPAddress.ToString(), sendPort));
                         break;
 
                     case SEND_TYPE.Publisher:
-                        _sendSocket = new PublisherSocket(string.Format(">tcp://{0}:{1}", remoteSocketEP.ToString(), sendPort));
+                        _sendSocket = new PublisherSocket(string.Format(">tcp://{0}:{1}", serverIPAddress.ToString(), sendPort));
                         break;
                 }
                 // Also catches a SendType outside the two enum members, which matches no case and
@@ -197,11 +197,11 @@ namespace OneClickMini.Foundation
                 switch (ReceiveType)
                 {
                     case RECEIVE_TYPE.Pull:
-                        _receiveSocket = new PullSocket(string.Format(">tcp://{0}:{1}", remoteSocketEP.ToString(), receivePort));
+                        _receiveSocket = new PullSocket(string.Format(">tcp://{0}:{1}", serverIPAddress.ToString(), receivePort));
                         break;
 
                     case RECEIVE_TYPE.Subscriber:
-                        _receiveSocket = new SubscriberSocket(string.Format("tcp://{0}:{1}", remoteSocketEP.ToString(), receivePort));
+                        _receiveSocket = new SubscriberSocket(string.Format("tcp://{0}:{1}", serverIPAddress.ToString(), receivePort));
                         break;
                 }
                 if (_receiveSocket == null)
@@ -209,7 +209,7 @@ namespace OneClickMini.Foundation
 
                 // The handler is attached before the poller starts, so every ready event the
                 // poller raises reaches it.
-                _receiveSocket.ReceiveReady += ResponseSocket_ReceiveReady;
+                _receiveSocket.ReceiveReady += ReceiveSocket_ReceiveReady;
 
                 // Topics are subscribed before polling begins; a subscriber socket with no
                 // subscribed topic receives nothing.
@@ -263,7 +263,7 @@ namespace OneClickMini.Foundation
                 if (_receiveSocket is SubscriberSocket)
                     UnsubscribeTopics();
 
-                _receiveSocket.ReceiveReady -= ResponseSocket_ReceiveReady;
+                _receiveSocket.ReceiveReady -= ReceiveSocket_ReceiveReady;
                 _receiveSocket.Dispose();
                 _receiveSocket = null;
             }
@@ -371,7 +371,7 @@ namespace OneClickMini.Foundation
         /// Runs on the poller thread, so ReceiveMessage is also called there and not on the
         /// caller's or the UI thread.
         /// </summary>
-        private void ResponseSocket_ReceiveReady(object sender, NetMQ.NetMQSocketEventArgs e)
+        private void ReceiveSocket_ReceiveReady(object sender, NetMQ.NetMQSocketEventArgs e)
         {
             if (e == null || !e.IsReadyToReceive || e.Socket == null)
                 return;
@@ -384,7 +384,7 @@ namespace OneClickMini.Foundation
             this.ReceiveMessage(recvMsg.First.ConvertToString(Encoding.UTF8), recvMsg.Last.ConvertToString(Encoding.UTF8));
         }
 
-        private bool GetResolvedConnecionIPAddress(string serverNameOrURL, out IPAddress resolvedIPAddress)
+        private bool GetResolvedConnectionIPAddress(string hostNameOrIPAddress, out IPAddress resolvedIPAddress)
         {
             var result = false;
 
@@ -393,13 +393,13 @@ namespace OneClickMini.Foundation
 
             try
             {
-                if (IPAddress.TryParse(serverNameOrURL, out ipAddress))
+                if (IPAddress.TryParse(hostNameOrIPAddress, out ipAddress))
                 {
                     result = true;
                 }
                 else
                 {
-                    ipHostInfo = Dns.GetHostEntry(serverNameOrURL);
+                    ipHostInfo = Dns.GetHostEntry(hostNameOrIPAddress);
 
                     if (ipHostInfo != null
                         && ipHostInfo.AddressList != null
@@ -443,7 +443,7 @@ namespace OneClickMini.Foundation
         /// Returns the machine name and its first IPv4 address. If no IPv4 address is found or an
         /// exception is swallowed, it returns false with ipAddress empty.
         /// </summary>
-        protected bool RetreiveLocalIPAddress(out string ipAddress, out string hostName)
+        protected bool RetrieveLocalIPAddress(out string ipAddress, out string hostName)
         {
             var result = false;
 

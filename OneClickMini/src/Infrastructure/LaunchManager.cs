@@ -31,7 +31,7 @@ namespace OneClickMini.Infrastructure
 
         public bool IsInstalledOne2 { get; private set; }
 
-        public bool IsRegistedXRrayCOM { get; private set; }
+        public bool IsRegistedXRayCOM { get; private set; }
 
         public bool LaunchOne2(PatientInfoModel patientInfo)
         {
@@ -272,9 +272,9 @@ namespace OneClickMini.Infrastructure
 
         public bool IsAvailableXRayCOM(bool isRegistedIfNot = true)
         {
-            this.IsRegistedXRrayCOM = DllCheckUtils.IsRegistThisDllInRegistry(XRAY_EXECUTIVE_DLL_CLSID, XRAY_EXECUTIVE_DLL_FILE_NAME);
+            this.IsRegistedXRayCOM = DllCheckUtils.IsRegistThisDllInRegistry(XRAY_EXECUTIVE_DLL_CLSID, XRAY_EXECUTIVE_DLL_FILE_NAME);
 
-            if(this.IsRegistedXRrayCOM == false)
+            if(this.IsRegistedXRayCOM == false)
             {
                 Logger._OutputErrorMsg("XRayExecutive.dll 파일이 레지스트리에 등록되어 있지 않습니다.");
 
@@ -297,11 +297,11 @@ namespace OneClickMini.Infrastructure
                         return false;
                     }
 
-                    this.IsRegistedXRrayCOM = true;
+                    this.IsRegistedXRayCOM = true;
                 }
             }
 
-            return this.IsRegistedXRrayCOM;
+            return this.IsRegistedXRayCOM;
         }
     }
 }

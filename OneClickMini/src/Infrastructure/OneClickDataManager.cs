@@ -80,7 +80,7 @@ namespace OneClickMini.Infrastructure
                 }
 
                 string resolvedConnectionIPAddress = null;
-                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnecionIPAddress(serverNameOrIP, out resolvedConnectionIPAddress) == false)  {
+                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnectionIPAddress(serverNameOrIP, out resolvedConnectionIPAddress) == false)  {
                     throw new ApplicationException("OneClick 서버 IP 주소를 찾을 수 없습니다.");
                 }
 
@@ -100,8 +100,8 @@ namespace OneClickMini.Infrastructure
                     }
                 }
             }
-            catch (WebException e3) {
-                Logger._OutputErrorMsg("OneClick 서버 연결 가능 여부를 확인하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", e3.Status, e3.Message);
+            catch (WebException webEx) {
+                Logger._OutputErrorMsg("OneClick 서버 연결 가능 여부를 확인하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", webEx.Status, webEx.Message);
             }
             catch (Exception e) {
                 Logger._OutputErrorMsg("OneClick 서버 연결 가능 여부를 확인하는 도중 오류가 발생하였습니다.\n- 오류 : {0}", e.Message);
@@ -117,7 +117,7 @@ namespace OneClickMini.Infrastructure
                 }
 
                 string resolvedConnectionIPAddress = null;
-                if (OneClickMini.Utils.IPAddressUtils.GetResolvedConnecionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false) {
+                if (OneClickMini.Utils.IPAddressUtils.GetResolvedConnectionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false) {
                     throw new ApplicationException("OneClick 서버 IP 주소를 찾을 수 없습니다.");
                 }
 
@@ -147,8 +147,8 @@ namespace OneClickMini.Infrastructure
                     }
                 }
             }
-            catch (WebException e3) {
-                Logger._OutputErrorMsg("OneClick 서버로부터 환자를 검색하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", e3.Status, e3.Message);
+            catch (WebException webEx) {
+                Logger._OutputErrorMsg("OneClick 서버로부터 환자를 검색하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", webEx.Status, webEx.Message);
             }
             catch (Exception e) {
                 Logger._OutputErrorMsg("OneClick 서버로부터 환자를 검색하는 도중 오류가 발생하였습니다.\n- 오류 : {0}", e.Message);
@@ -165,7 +165,7 @@ namespace OneClickMini.Infrastructure
                 }
 
                 string resolvedConnectionIPAddress = null;
-                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnecionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
+                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnectionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
                 {
                     throw new ApplicationException("OneClick 서버 IP 주소를 찾을 수 없습니다.");
                 }
@@ -193,8 +193,8 @@ namespace OneClickMini.Infrastructure
                     }
                 }
             }
-            catch (WebException e3) {
-                Logger._OutputErrorMsg("OneClick 서버로부터 환자를 검색하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", e3.Status, e3.Message);
+            catch (WebException webEx) {
+                Logger._OutputErrorMsg("OneClick 서버로부터 환자를 검색하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", webEx.Status, webEx.Message);
             }
             catch (Exception e) {
                 Logger._OutputErrorMsg("OneClick 서버로부터 환자를 검색하는 도중 오류가 발생하였습니다.\n- 오류 : {0}", e.Message);
@@ -207,7 +207,7 @@ namespace OneClickMini.Infrastructure
             string ret_val = String.Empty;
             try {
                 string resolvedConnectionIPAddress = null;
-                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnecionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
+                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnectionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
                 {
                     throw new ApplicationException("OneClick 서버 IP 주소를 찾을 수 없습니다.");
                 }
@@ -231,8 +231,8 @@ namespace OneClickMini.Infrastructure
                     }
                 }
             }
-            catch (WebException e3) {
-                Logger._OutputErrorMsg("OneClick 서버로부터 신규 차트번호를 검색하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", e3.Status, e3.Message);
+            catch (WebException webEx) {
+                Logger._OutputErrorMsg("OneClick 서버로부터 신규 차트번호를 검색하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", webEx.Status, webEx.Message);
             }
             catch (Exception e) {
                 Logger._OutputErrorMsg("OneClick 서버로부터 신규 차트번호를 검색하는 도중 오류가 발생하였습니다.\n- 오류 : {0}", e.Message);
@@ -248,7 +248,7 @@ namespace OneClickMini.Infrastructure
                 }
 
                 string resolvedConnectionIPAddress = null;
-                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnecionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
+                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnectionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
                 {
                     throw new ApplicationException("OneClick 서버 IP 주소를 찾을 수 없습니다.");
                 }
@@ -272,8 +272,8 @@ namespace OneClickMini.Infrastructure
                     }
                 }
             }
-            catch (WebException e3) {
-                Logger._OutputErrorMsg("OneClick 서버로부터 환자 정보를 저장하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", e3.Status, e3.Message);
+            catch (WebException webEx) {
+                Logger._OutputErrorMsg("OneClick 서버로부터 환자 정보를 저장하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", webEx.Status, webEx.Message);
             }
             catch (Exception e) {
                 Logger._OutputErrorMsg("OneClick 서버로부터 환자 정보를 저장하는 도중 오류가 발생하였습니다.\n- 오류 : {0}", e.Message);
@@ -295,16 +295,14 @@ namespace OneClickMini.Infrastructure
                 PntUID = patientInfo.ID,
             };
 
-            bool ret_val = _engine.OnePubSubProvider.PublishData(OnePubSubProvider.원클릭_환자정보_동기화_메시지, data);
-
-            return ret_val;
+            return _engine.OnePubSubProvider.PublishData(OnePubSubProvider.원클릭_환자정보_동기화_메시지, data);
         }
 
-        public List<AcceptInfoModel> GetAccetpInfoList() {
+        public List<AcceptInfoModel> GetAcceptInfoList() {
             List<AcceptInfoModel> ret_val = null;
             try {
                 string resolvedConnectionIPAddress = null;
-                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnecionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
+                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnectionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
                 {
                     throw new ApplicationException("OneClick 서버 IP 주소를 찾을 수 없습니다.");
                 }
@@ -325,8 +323,8 @@ namespace OneClickMini.Infrastructure
                     }
                 }
             }
-            catch (WebException e3) {
-                Logger._OutputErrorMsg("OneClick 서버로부터 접수 환자 목록을 검색하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", e3.Status, e3.Message);
+            catch (WebException webEx) {
+                Logger._OutputErrorMsg("OneClick 서버로부터 접수 환자 목록을 검색하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", webEx.Status, webEx.Message);
             }
             catch (Exception e) {
                 Logger._OutputErrorMsg("OneClick 서버로부터 접수 환자 목록을 검색하는 도중 오류가 발생하였습니다.\n- 오류 : {0}", e.Message);
@@ -339,7 +337,7 @@ namespace OneClickMini.Infrastructure
             bool ret_val = false;
             try {
                 string resolvedConnectionIPAddress = null;
-                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnecionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
+                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnectionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
                 {
                     throw new ApplicationException("OneClick 서버 IP 주소를 찾을 수 없습니다.");
                 }
@@ -363,8 +361,8 @@ namespace OneClickMini.Infrastructure
                     }
                 }
             }
-            catch (WebException e3) {
-                Logger._OutputErrorMsg("OneClick 서버에 접수 정보를 저장하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", e3.Status, e3.Message);
+            catch (WebException webEx) {
+                Logger._OutputErrorMsg("OneClick 서버에 접수 정보를 저장하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", webEx.Status, webEx.Message);
             }
             catch (Exception e) {
                 Logger._OutputErrorMsg("OneClick 서버에 접수 정보를 저장하는 도중 오류가 발생하였습니다.\n- 오류 : {0}", e.Message);
@@ -387,16 +385,14 @@ namespace OneClickMini.Infrastructure
                 DataUID = acceptInfo.ID
             };
 
-            bool ret_val = _engine.OnePubSubProvider.PublishData(OnePubSubProvider.원클릭_환자정보_동기화_메시지, data);
-
-            return ret_val;
+            return _engine.OnePubSubProvider.PublishData(OnePubSubProvider.원클릭_환자정보_동기화_메시지, data);
         }
 
         public List<InterlockingProgramInfoModel> GetInterlockProgramList() {
             List<InterlockingProgramInfoModel> ret_val = null;
             try {
                 string resolvedConnectionIPAddress = null;
-                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnecionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
+                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnectionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
                 {
                     throw new ApplicationException("OneClick 서버 IP 주소를 찾을 수 없습니다.");
                 }
@@ -420,8 +416,8 @@ namespace OneClickMini.Infrastructure
                     }
                 }
             }
-            catch (WebException e3) {
-                Logger._OutputErrorMsg("OneClick 서버로부터 외부 프로그램 목록을 검색하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", e3.Status, e3.Message);
+            catch (WebException webEx) {
+                Logger._OutputErrorMsg("OneClick 서버로부터 외부 프로그램 목록을 검색하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", webEx.Status, webEx.Message);
             }
             catch (Exception e) {
                 Logger._OutputErrorMsg("OneClick 서버로부터 외부 프로그램 목록을 검색하는 도중 오류가 발생하였습니다.\n- 오류 : {0}", e.Message);
@@ -434,7 +430,7 @@ namespace OneClickMini.Infrastructure
             List<InterlockingProgramInfoModel> ret_val = null;
             try {
                 string resolvedConnectionIPAddress = null;
-                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnecionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
+                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnectionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
                 {
                     throw new ApplicationException("OneClick 서버 IP 주소를 찾을 수 없습니다.");
                 }
@@ -458,8 +454,8 @@ namespace OneClickMini.Infrastructure
                     }
                 }
             }
-            catch (WebException e3) {
-                Logger._OutputErrorMsg("OneClick 서버로부터 외부 프로그램 설정을 검색하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", e3.Status, e3.Message);
+            catch (WebException webEx) {
+                Logger._OutputErrorMsg("OneClick 서버로부터 외부 프로그램 설정을 검색하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", webEx.Status, webEx.Message);
             }
             catch (Exception e) {
                 Logger._OutputErrorMsg("OneClick 서버로부터 외부 프로그램 설정을 검색하는 도중 오류가 발생하였습니다.\n- 오류 : {0}", e.Message);
@@ -476,7 +472,7 @@ namespace OneClickMini.Infrastructure
                 }
 
                 string resolvedConnectionIPAddress = null;
-                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnecionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
+                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnectionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
                 {
                     throw new ApplicationException("OneClick 서버 IP 주소를 찾을 수 없습니다.");
                 }
@@ -498,8 +494,8 @@ namespace OneClickMini.Infrastructure
                     }
                 }
             }
-            catch (WebException e3) {
-                Logger._OutputErrorMsg("OneClick 서버로부터 외부 프로그램 설정을 저장하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", e3.Status, e3.Message);
+            catch (WebException webEx) {
+                Logger._OutputErrorMsg("OneClick 서버로부터 외부 프로그램 설정을 저장하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", webEx.Status, webEx.Message);
             }
             catch (Exception e) {
                 Logger._OutputErrorMsg("OneClick 서버로부터 외부 프로그램 설정을 저장하는 도중 오류가 발생하였습니다.\n- 오류 : {0}", e.Message);
@@ -516,7 +512,7 @@ namespace OneClickMini.Infrastructure
                 }
 
                 string resolvedConnectionIPAddress = null;
-                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnecionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
+                if( OneClickMini.Utils.IPAddressUtils.GetResolvedConnectionIPAddress(_engine.SettingInfo.OneClickServerIP, out resolvedConnectionIPAddress) == false)
                 {
                     throw new ApplicationException("OneClick 서버 IP 주소를 찾을 수 없습니다.");
                 }
@@ -538,8 +534,8 @@ namespace OneClickMini.Infrastructure
                     }
                 }
             }
-            catch (WebException e3) {
-                Logger._OutputErrorMsg("OneClick 서버로부터 외부 프로그램 설정을 삭제하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", e3.Status, e3.Message);
+            catch (WebException webEx) {
+                Logger._OutputErrorMsg("OneClick 서버로부터 외부 프로그램 설정을 삭제하는 도중 오류가 발생하였습니다.\n- 오류 : [{0}] {1}", webEx.Status, webEx.Message);
             }
             catch (Exception e) {
                 Logger._OutputErrorMsg("OneClick 서버로부터 외부 프로그램 설정을 삭제하는 도중 오류가 발생하였습니다.\n- 오류 : {0}", e.Message);

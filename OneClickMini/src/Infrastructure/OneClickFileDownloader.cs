@@ -39,7 +39,7 @@ namespace OneClickMini.Infrastructure
         public bool Init(string serverNameOrIP)
         {
             String resolvedServerIP;
-            if (IPAddressUtils.GetResolvedConnecionIPAddress(serverNameOrIP, out resolvedServerIP) == false)
+            if (IPAddressUtils.GetResolvedConnectionIPAddress(serverNameOrIP, out resolvedServerIP) == false)
             {
                 Logger._OutputErrorMsg("OneClick 서버 IP 주소를 찾을 수 없습니다.");
                 return false;
@@ -164,7 +164,7 @@ namespace OneClickMini.Infrastructure
 
             _isDownloading = true;
 
-                // STEP 01, 환자사진 다운로드 요청
+                // 환자사진 다운로드 요청
                 PatientInfoModel patientInfo;
                 lock (this._downloadingQueue) patientInfo = this._downloadingQueue.Count > 0 ? this._downloadingQueue.Dequeue() : null;
                 if(patientInfo == null)

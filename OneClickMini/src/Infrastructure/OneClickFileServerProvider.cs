@@ -48,7 +48,7 @@ namespace OneClickMini.Infrastructure
                 _sendPacketThread.Start();
 
                 // 세션 연결 요청
-                _sendPacketQueue.Enqeue(new OnePacket((int)OneNetworkMessage.OPERATION_CODE.RequestConnection, 0, null));
+                _sendPacketQueue.Enqueue(new OnePacket((int)OneNetworkMessage.OPERATION_CODE.RequestConnection, 0, null));
                 OnePacket response = ReceivePacket();
                 if (response == null || response.OperationCode != (int)OneNetworkMessage.OPERATION_CODE.ResponseConnection)
                 {
@@ -90,7 +90,7 @@ namespace OneClickMini.Infrastructure
                 }
 
                 // 다운로드 요청 (바디 : 파일명)
-                _sendPacketQueue.Enqeue(new OnePacket((int)OneNetworkMessage.OPERATION_CODE.RequestDownload,
+                _sendPacketQueue.Enqueue(new OnePacket((int)OneNetworkMessage.OPERATION_CODE.RequestDownload,
                     (int)OneNetworkMessage.FILE_TYPE.ImageFile, Encoding.UTF8.GetBytes(serverFileName)));
 
                 OnePacket response = ReceivePacket();
@@ -150,7 +150,7 @@ namespace OneClickMini.Infrastructure
                 }
 
                 // 다운로드 완료 통보
-                _sendPacketQueue.Enqeue(new OnePacket((int)OneNetworkMessage.OPERATION_CODE.DownloadCompleted, 0, null));
+                _sendPacketQueue.Enqueue(new OnePacket((int)OneNetworkMessage.OPERATION_CODE.DownloadCompleted, 0, null));
 
                 if (receivedLength != fileLength)
                 {
@@ -204,7 +204,7 @@ namespace OneClickMini.Infrastructure
             if (IsConnected)
             {
                 // 소켓 종료를 알리고 전송될 때까지 기다림
-                _sendPacketQueue.Enqeue(new OnePacket((int)OneNetworkMessage.OPERATION_CODE.CloseSocket, 0, null));
+                _sendPacketQueue.Enqueue(new OnePacket((int)OneNetworkMessage.OPERATION_CODE.CloseSocket, 0, null));
                 _closeSocketSentEvent.WaitOne(SOCKET_TIMEOUT);
                 IsConnected = false;
             }

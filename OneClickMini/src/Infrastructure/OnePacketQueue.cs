@@ -56,7 +56,7 @@ namespace OneClickMini.Infrastructure
         /// 서버로 전송할 패킷 메시지를 큐에 저장함
         /// </summary>
         /// <param name="packet"></param>
-        public void Enqeue(OnePacket packet)
+        public void Enqueue(OnePacket packet)
         {
             lock (_packetQueue) _packetQueue.Enqueue(packet);
             _queueResetEvent.Set();

@@ -11,7 +11,7 @@ namespace OneClickMini.Utils
         /// <summary>
         /// IP 주소는 그대로, 서버 이름은 IP 주소(IPv4 우선)로 변환함
         /// </summary>
-        public static bool GetResolvedConnecionIPAddress(string serverNameOrIP, out string ip)
+        public static bool GetResolvedConnectionIPAddress(string serverNameOrIP, out string ip)
         {
             ip = null;
 

@@ -341,7 +341,7 @@ namespace OneClickMini.View
             OnPropertyChanged("AcceptInfoList");
 
             // 원클릭서버로부터 접수환자 리스트를 받아온다.
-            var tempAcceptInfoList = _engine.OneClickDataManager.GetAccetpInfoList();
+            var tempAcceptInfoList = _engine.OneClickDataManager.GetAcceptInfoList();
             if (tempAcceptInfoList != null && 0 < tempAcceptInfoList.Count)
             {
                 AcceptInfoList = tempAcceptInfoList.Where(data => string.IsNullOrEmpty(data.PatientName) != true).Select(data => data.Clone() as AcceptInfoModel).OrderBy(data => data.StatusSeq).ToList();
