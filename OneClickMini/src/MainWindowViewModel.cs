@@ -63,8 +63,8 @@ namespace OneClickMini
             // UI갱신
             InterlockingProgramList = new ObservableCollection<InterlockingProgramInfoModel>(_engine.SettingInfo.InterlockingProgramInfoList);
             // The list is built after the server merge so newly added server programs appear;
-            // RefreshLauchButtons then decides whether the other-viewer buttons show at all.
-            RefreshLauchButtons();
+            // RefreshLaunchButtons then decides whether the other-viewer buttons show at all.
+            RefreshLaunchButtons();
 
             // 파일 다운로드 완료 이벤트 등록
             FileDownloader.OneClickFileDownloadCompletedEvent += FileDownloader_OneClickFileDownloadCompletedEvent;
@@ -153,7 +153,7 @@ namespace OneClickMini
         }
 
         /// <summary>
-        /// Copied from SettingInfo by RefreshLauchButtons. IsUsedOtherViewers additionally requires
+        /// Copied from SettingInfo by RefreshLaunchButtons. IsUsedOtherViewers additionally requires
         /// at least one configured program.
         /// </summary>
         public bool IsUsedOne2 { get; set; }
@@ -412,7 +412,7 @@ namespace OneClickMini
                         // PortraitImageFilePath and then restores the patient's path if one is
                         // set, which the portrait check relies on.
                         RefreshPatientInfoString();
-                        RefreshPatientPotrait();
+                        RefreshPatientPortrait();
 
                         IsEnabledLaunch = false;
                         OnPropertyChanged(nameof(IsEnabledLaunch));
@@ -426,7 +426,7 @@ namespace OneClickMini
                         CurPatientInfo = msg.MainValue as PatientInfoModel;
                         OnPropertyChanged(nameof(CurPatientInfo));
                         RefreshPatientInfoString();
-                        RefreshPatientPotrait();
+                        RefreshPatientPortrait();
 
                         IsEnabledLaunch = CurPatientInfo != null;
                         OnPropertyChanged(nameof(IsEnabledLaunch));
@@ -523,7 +523,7 @@ namespace OneClickMini
             OnPropertyChanged(nameof(PortraitImageFilePath));
         }
 
-        private void RefreshPatientPotrait()
+        private void RefreshPatientPortrait()
         {
             // Nothing is downloaded when there is no patient, when the patient has no PortraitID,
             // or when a file already exists at PortraitImageFilePath.
@@ -569,7 +569,7 @@ namespace OneClickMini
             }
         }
 
-        private void RefreshLauchButtons()
+        private void RefreshLaunchButtons()
         {
             IsUsedOne2 = _engine.SettingInfo.IsUsedOne2;
             OnPropertyChanged(nameof(IsUsedOne2));
@@ -643,7 +643,7 @@ namespace OneClickMini
             }
         }
 
-        private void ShowSimplePatientRegistrationWindow(object para = null)
+        private void ShowSimplePatientRegistrationWindow(object param = null)
         {
             var view = new PatientSimpleRegistrationWindowView();
             // The dialog steps shared by the three window methods: the main window owns the dialog
@@ -676,7 +676,7 @@ namespace OneClickMini
             // After the settings dialog closes, the program list is rebuilt from SettingInfo and
             // button visibility is recomputed, so the buttons match whatever the settings now
             // hold.
-            RefreshLauchButtons();
+            RefreshLaunchButtons();
         }
 
         private void ShowAboutWindow(object param = null)

@@ -139,7 +139,7 @@ namespace OneClickMini
             }
         }
 
-        public void RefreshOnePubSUbProvider()
+        public void RefreshOnePubSubProvider()
         {
             this.OnePubSubProvider.Term();
 
@@ -240,7 +240,7 @@ namespace OneClickMini
 
         public bool ManageImageCacheFileFolderAsFileSize(String folderPath, long limitFolderSize = 300 * 1024 * 1024, bool isDeleteIfInvalid = true)
         {
-            if(Directory.Exists(folderPath) == false && Directory.Exists(folderPath) == false)
+            if(Directory.Exists(folderPath) == false)
             {
                 Directory.CreateDirectory(folderPath);
             }
@@ -255,7 +255,7 @@ namespace OneClickMini
             }
 
             long currentFolderSize = 0;
-            List<String> excetpFileList = new List<string>();
+            List<String> exceptFileList = new List<string>();
 
             // 캐쉬 폴더의 전체 크기가 제한용량보다 큰지 체크 (최신 파일부터 유지 대상으로 포함)
             foreach(FileInfo info in fileInfos.OrderByDescending(f => f.LastWriteTime))
@@ -267,7 +267,7 @@ namespace OneClickMini
                     break;
                 }
 
-                excetpFileList.Add(info.FullName);
+                exceptFileList.Add(info.FullName);
             }
 
             if(isMatchSize == false)
@@ -281,7 +281,7 @@ namespace OneClickMini
                     var files = fileInfos.OrderBy(d => { return d.LastWriteTime; }).Select(f => f.FullName).ToList();
 
                     // 시간순으로 정렬되어 있는 실제 파일들의 패스에서 제외대상 파일들을 제거, 삭제 대상 파일만 걸러냄
-                    IEnumerable<String> deleteFileEnumerable = files.Except(excetpFileList);
+                    IEnumerable<String> deleteFileEnumerable = files.Except(exceptFileList);
 
                     // 모든 파일 크기를 합쳤더니 크기 제한보다 크니까 오래된 순으로 파일을 삭제함
                     foreach(string deleteFilePath in deleteFileEnumerable)

@@ -61,7 +61,7 @@ namespace OneClickMini.Tests
             Assert.True(ServerFixture.WaitUntil(() => connected == true));
             Assert.True(engine.OnePubSubProvider.IsInit);
             Assert.True(engine.OneClickDataManager.IsConnectable2OneClickServer("127.0.0.1"));
-            engine.RefreshOnePubSUbProvider();
+            engine.RefreshOnePubSubProvider();
             Assert.True(engine.OnePubSubProvider.IsInit);
 
             engine.SettingInfo.IsUsedOtherViewer = true;

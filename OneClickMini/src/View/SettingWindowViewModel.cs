@@ -689,7 +689,7 @@ namespace OneClickMini.View
             this._engine.OneClickDataManager.IsConnectedServer = this._engine.OneClickDataManager.IsConnectable2OneClickServer();
             if(this._engine.OneClickDataManager.IsConnectedServer)
             {
-                this._engine.RefreshOnePubSUbProvider();
+                this._engine.RefreshOnePubSubProvider();
             }
 
             this.DialogResult = true;
