@@ -89,20 +89,20 @@ namespace OneClickMini.View
         /// </summary>
         public ObservableCollection<ComboInfoModel> StatusFilterComboList { get; set; } = null;
 
-        ComboInfoModel _selectedSelectedStatusFilter = null;
+        ComboInfoModel _selectedStatusFilter = null;
 
         /// <summary>
         /// 선택된 접수 상태 검색 필터
         /// </summary>
         public ComboInfoModel SelectedStatusFilter
         {
-            get { return _selectedSelectedStatusFilter; }
+            get { return _selectedStatusFilter; }
             set
             {
-                _selectedSelectedStatusFilter = value;
+                _selectedStatusFilter = value;
                 OnPropertyChanged("SelectedStatusFilter");
 
-                if (_selectedSelectedStatusFilter != null)
+                if (_selectedStatusFilter != null)
                     ApplySearchFiltering();
             }
         }
@@ -483,7 +483,7 @@ namespace OneClickMini.View
             if (acceptInfo == null)
                 return;
 
-            _engine.NotifyManager.Notify(this, new NotifyMsg(OneClickMiniMessage.NOTIFY_MESSAGE.SelectAcceptedPatient, acceptInfo.Clone() as AcceptInfoModel, null));
+            _engine.NotifyManager.Notify(this, new NotifyMsg(OneClickMiniMessage.NOTIFY_MESSAGE.SelectAcceptedPatient, acceptInfo.Clone(), null));
         }
         DispatcherTimer _autoRefreshTimer = null;
 

@@ -77,7 +77,6 @@ namespace OneClickMini.View
             owner.Effect = new System.Windows.Media.Effects.BlurEffect();
             msgBoxWindow.Owner = owner;
             msgBoxWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            msgBoxWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             msgBoxWindow.ShowDialog();
             owner.Effect = null;
             return msgBoxWindow.Result;
@@ -121,7 +120,7 @@ namespace OneClickMini.View
 
         /// <summary>
         /// The ShowOK overloads force a single OK button and then replace its text.
-        /// TryAddKeyboardAccellerator prefixes an underscore, so "Send" becomes "_Send" and S is
+        /// TryAddKeyboardAccelerator prefixes an underscore, so "Send" becomes "_Send" and S is
         /// the Alt access key, while "Se_nd" keeps its own marker on n.
         /// </summary>
         public static MessageBoxResult ShowOK(string messageBoxText, string caption, string okButtonText)
@@ -184,7 +183,7 @@ namespace OneClickMini.View
             msgBoxWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             msgBoxWindow.Owner.Effect = new System.Windows.Media.Effects.BlurEffect();
             msgBoxWindow.OkButtonText = okButtonText;
-            msgBoxWindow.CancellButtonText = cancelButtonText;
+            msgBoxWindow.CancelButtonText = cancelButtonText;
 
             msgBoxWindow.ShowDialog();
             msgBoxWindow.Owner.Effect = null;
@@ -199,7 +198,7 @@ namespace OneClickMini.View
             msgBoxWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             msgBoxWindow.Owner.Effect = new System.Windows.Media.Effects.BlurEffect();
             msgBoxWindow.OkButtonText = okButtonText;
-            msgBoxWindow.CancellButtonText = cancelButtonText;
+            msgBoxWindow.CancelButtonText = cancelButtonText;
 
             msgBoxWindow.ShowDialog();
             msgBoxWindow.Owner.Effect = null;
@@ -286,7 +285,7 @@ namespace OneClickMini.View
             msgBoxWindow.Owner.Effect = new System.Windows.Media.Effects.BlurEffect();
             msgBoxWindow.YesButtonText = yesButtonText;
             msgBoxWindow.NoButtonText = noButtonText;
-            msgBoxWindow.CancellButtonText = cancelButtonText;
+            msgBoxWindow.CancelButtonText = cancelButtonText;
             msgBoxWindow.ShowDialog();
             msgBoxWindow.Owner.Effect = null;
             return msgBoxWindow.Result;
@@ -304,7 +303,7 @@ namespace OneClickMini.View
             msgBoxWindow.Owner.Effect = new System.Windows.Media.Effects.BlurEffect();
             msgBoxWindow.YesButtonText = yesButtonText;
             msgBoxWindow.NoButtonText = noButtonText;
-            msgBoxWindow.CancellButtonText = cancelButtonText;
+            msgBoxWindow.CancelButtonText = cancelButtonText;
             msgBoxWindow.ShowDialog();
             msgBoxWindow.Owner.Effect = null;
             return msgBoxWindow.Result;
@@ -324,7 +323,7 @@ namespace OneClickMini.View
             msgBoxWindow.Owner.Effect = new System.Windows.Media.Effects.BlurEffect();
             msgBoxWindow.YesButtonText = yesButtonText;
             msgBoxWindow.NoButtonText = noButtonText;
-            msgBoxWindow.CancellButtonText = cancelButtonText;
+            msgBoxWindow.CancelButtonText = cancelButtonText;
             msgBoxWindow.ShowDialog();
             msgBoxWindow.Owner.Effect = null;
             return msgBoxWindow.Result;

@@ -40,26 +40,26 @@ namespace OneClickMini.View
             get { return this.Button_OK.Content.ToString(); }
             set
             {
-                this.Button_OK.Content = value.TryAddKeyboardAccellerator();
+                this.Button_OK.Content = value.TryAddKeyboardAccelerator();
             }
         }
 
-        public string CancellButtonText
+        public string CancelButtonText
         {
             get { return this.Button_Cancel.Content.ToString(); }
-            set { this.Button_Cancel.Content = value.TryAddKeyboardAccellerator(); }
+            set { this.Button_Cancel.Content = value.TryAddKeyboardAccelerator(); }
         }
 
         public string YesButtonText
         {
             get { return this.Button_Yes.Content.ToString(); }
-            set { this.Button_Yes.Content = value.TryAddKeyboardAccellerator(); }
+            set { this.Button_Yes.Content = value.TryAddKeyboardAccelerator(); }
         }
 
         public string NoButtonText
         {
             get { return this.Button_No.Content.ToString(); }
-            set { this.Button_No.Content = value.TryAddKeyboardAccellerator(); }
+            set { this.Button_No.Content = value.TryAddKeyboardAccelerator(); }
         }
 
         /// <summary>

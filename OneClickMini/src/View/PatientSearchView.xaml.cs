@@ -83,7 +83,7 @@ namespace OneClickMini.View
         {
             if (null == VM) return;
 
-            VM.LostFocustSearchTextBoxCommand.Execute(null);
+            VM.LostFocusSearchTextBoxCommand.Execute(null);
         }
 
         private void Grid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

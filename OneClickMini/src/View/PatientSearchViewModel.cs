@@ -185,17 +185,17 @@ namespace OneClickMini.View
             }
         }
 
-        ICommand _lostFocustSearchTextBoxCommand;
-        public ICommand LostFocustSearchTextBoxCommand
+        ICommand _lostFocusSearchTextBoxCommand;
+        public ICommand LostFocusSearchTextBoxCommand
         {
             get
             {
-                if (_lostFocustSearchTextBoxCommand == null)
+                if (_lostFocusSearchTextBoxCommand == null)
                 {
-                    _lostFocustSearchTextBoxCommand = new DelegateCommand(OnLostFocustSearchTextBox);
+                    _lostFocusSearchTextBoxCommand = new DelegateCommand(OnLostFocusSearchTextBox);
                 }
 
-                return _lostFocustSearchTextBoxCommand;
+                return _lostFocusSearchTextBoxCommand;
             }
         }
 
@@ -381,7 +381,7 @@ namespace OneClickMini.View
             StartSearchDelayTimer();
         }
 
-        void OnLostFocustSearchTextBox(object param = null)
+        void OnLostFocusSearchTextBox(object param = null)
         {
             if (IsShowingKeypad) { return; }
 
@@ -602,7 +602,7 @@ namespace OneClickMini.View
                 OnPropertyChanged("IsShowSearchedHistoryPopup");
 
                 // 환자 검색이 수행됐다고 이벤트를 Broadcast 합니다.
-                _engine.NotifyManager.Notify(this, new NotifyMsg(OneClickMiniMessage.NOTIFY_MESSAGE.ChangePatientSearchSelection, CurPatientInfo.Clone() as PatientInfoModel, null));
+                _engine.NotifyManager.Notify(this, new NotifyMsg(OneClickMiniMessage.NOTIFY_MESSAGE.ChangePatientSearchSelection, CurPatientInfo.Clone(), null));
             }
             OnPropertyChanged("PatientInfoFirstString");
             OnPropertyChanged("PatientInfoSecondString");

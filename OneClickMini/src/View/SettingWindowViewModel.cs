@@ -31,13 +31,13 @@ namespace OneClickMini.View
             }
         }
 
-        private string _serveNameOrIP;
+        private string _serverNameOrIP;
         public string ServerNameOrIP
         {
-            get { return this._serveNameOrIP; }
+            get { return this._serverNameOrIP; }
             set
             {
-                this._serveNameOrIP = value; base.OnPropertyChanged("ServerNameOrIP");
+                this._serverNameOrIP = value; base.OnPropertyChanged("ServerNameOrIP");
             }
         }
 
@@ -215,7 +215,7 @@ namespace OneClickMini.View
         {
             this._engine = engine;
 
-            this.InitializeNameOrderComoboList();
+            this.InitializeNameOrderComboList();
         }
 
         public override bool Load()
@@ -232,7 +232,7 @@ namespace OneClickMini.View
             this._engine.NotifyManager.UnregObserver(this);
         }
 
-        private void InitializeNameOrderComoboList()
+        private void InitializeNameOrderComboList()
         {
             this.FirstNameOrderComboList = new ObservableCollection<ComboInfoModel>();
             this.FirstNameOrderComboList.Add(new ComboInfoModel() { DisplayValue = string.Empty, Value = InterlockingProgramInfoModel.NAME_ORDER_MODE.없음 });
@@ -299,7 +299,7 @@ namespace OneClickMini.View
                     this.SubOtherViewerComboList.Add(new ComboInfoModel()
                     {
                         DisplayValue = program.Name,
-                        Value = (program.Clone() as InterlockingProgramInfoModel),
+                        Value = program.Clone(),
                     });
                 }
             }
@@ -348,12 +348,11 @@ namespace OneClickMini.View
             {
                 foreach(var interlockingProgram in interlockingProgramList)
                 {
-                    var tmpCombo = new ComboInfoModel()
+                    this.OtherViewerSettingComboList.Add(new ComboInfoModel()
                     {
                         DisplayValue = interlockingProgram.Name,
-                        Value = (interlockingProgram.Clone() as InterlockingProgramInfoModel),
-                    };
-                    this.OtherViewerSettingComboList.Add(tmpCombo);
+                        Value = interlockingProgram.Clone(),
+                    });
                 }
             }
 
@@ -373,7 +372,7 @@ namespace OneClickMini.View
                         this.OtherViewerSettingComboList[index] = new ComboInfoModel() 
                         {
                             DisplayValue = settingInfo.Name,
-                            Value = settingInfo.Clone() as InterlockingProgramInfoModel
+                            Value = settingInfo.Clone()
                         };
                     }
                     else
@@ -381,7 +380,7 @@ namespace OneClickMini.View
                         this.OtherViewerSettingComboList.Add(new ComboInfoModel()
                         {
                             DisplayValue = settingInfo.Name,
-                            Value = settingInfo.Clone() as InterlockingProgramInfoModel
+                            Value = settingInfo.Clone()
                         });
                     }
                 }
@@ -491,20 +490,20 @@ namespace OneClickMini.View
 
             if (folderType == "InstallPathButton")
             {
-                System.Windows.Forms.OpenFileDialog openFlieDialog = new System.Windows.Forms.OpenFileDialog();
-                openFlieDialog.Title = "프로그램 실행할 파일의 경로를 설정하세요.";
-                openFlieDialog.Multiselect = false;
-                openFlieDialog.Filter = "실행 파일(*.exe)|*.exe|모든 파일(*.*)|*.*";
+                System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
+                openFileDialog.Title = "프로그램 실행할 파일의 경로를 설정하세요.";
+                openFileDialog.Multiselect = false;
+                openFileDialog.Filter = "실행 파일(*.exe)|*.exe|모든 파일(*.*)|*.*";
                 if (File.Exists(this.InstallPathTextBox.LongText))
                 {
-                    openFlieDialog.InitialDirectory = Path.GetDirectoryName(this.InstallPathTextBox.LongText);
-                    openFlieDialog.FileName = this.InstallPathTextBox.LongText;
+                    openFileDialog.InitialDirectory = Path.GetDirectoryName(this.InstallPathTextBox.LongText);
+                    openFileDialog.FileName = this.InstallPathTextBox.LongText;
                 }
-                if (System.Windows.Forms.DialogResult.OK != openFlieDialog.ShowDialog())
+                if (System.Windows.Forms.DialogResult.OK != openFileDialog.ShowDialog())
                 {
                     return;
                 }
-                this.InstallPathTextBox.LongText = openFlieDialog.FileName;
+                this.InstallPathTextBox.LongText = openFileDialog.FileName;
             }
             else if (folderType == "DbFilePathButton")
             {

@@ -25,7 +25,7 @@ namespace OneClickMini.View
         /// Any underscore already present counts as a marker, so "A_B" is kept and "OK" becomes
         /// "_OK". Null input throws in Contains.
         /// </summary>
-        internal static string TryAddKeyboardAccellerator(this string input)
+        internal static string TryAddKeyboardAccelerator(this string input)
         {
             if (input.Contains("_"))
                 return input;
